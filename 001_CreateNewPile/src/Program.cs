@@ -106,9 +106,14 @@ namespace CreateNewPile
                     try
                     {
                         // File.Copy without the overwrite flag throws when the target exists, and
-                        // the empty catch swallows it, so files already installed are kept. A
-                        // throw here also skips the next copy in this same try block.
+                        // the empty catch swallows it, so files already installed are kept.
                         File.Copy("Microsoft.WindowsAPICodePack.dll", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\Microsoft.WindowsAPICodePack.dll");
+                    }
+                    catch
+                    {
+                    }
+                    try
+                    {
                         // This is the only copy that passes overwrite true, so the interop
                         // assembly is replaced on every base run.
                         File.Copy("Interop.IWshRuntimeLibrary.dll", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\Interop.IWshRuntimeLibrary.dll", true);
@@ -184,15 +189,13 @@ namespace CreateNewPile
 
                         AddShortcutToTakbarPin(directoryInfo.Name, CreateNewProgramInstance(directoryInfo.Name, args[0]));
 
+                        Console.WriteLine("Pile created.");
+
                         string myPath = Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
 
                         System.Diagnostics.Process.Start(myPath + "\\SelectPileDirectory.exe", "PileCreated");
 
                     }
-
-                    // This line is reached even when the directory does not exist, in which case
-                    // nothing was created.
-                    Console.WriteLine("Pile created.");
 
                     return;
                 }

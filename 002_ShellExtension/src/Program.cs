@@ -89,7 +89,7 @@ namespace ShellExtension
                     Console.WriteLine("(c) 2010 by Zallenor Studios");
                     Console.WriteLine("");
                     Console.WriteLine("Usage:");
-                    Console.WriteLine("DeletePile.exe [add|remove] [path to pile]");
+                    Console.WriteLine("ShellExtension.exe [add|remove] [path to pile]");
                     Console.WriteLine("");
                     Console.WriteLine("add - integrates Piles with Windows Explorer");
                     Console.WriteLine("remove - removes integration with Windows Explorer");
@@ -102,7 +102,7 @@ namespace ShellExtension
                 Console.WriteLine("(c) 2010 by Zallenor Studios");
                 Console.WriteLine("");
                 Console.WriteLine("Usage:");
-                Console.WriteLine("DeletePile.exe [add|remove] [path to pile]");
+                Console.WriteLine("ShellExtension.exe [add|remove] [path to pile]");
                 Console.WriteLine("");
                 Console.WriteLine("add - integrates Piles with Windows Explorer");
                 Console.WriteLine("remove - removes integration with Windows Explorer");

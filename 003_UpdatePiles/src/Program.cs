@@ -12,8 +12,9 @@ namespace UpdatePiles
         private static void Main(string[] args)
         {
             // The log sits in the Program Instances folder, which must already exist or the writer
-            // throws. CheckIfDirecotriesExist would create it but is never called here.
-            Log = new StreamWriter(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Dragonshorn Studios\Piles\Program Instances\UpdateLog.txt");
+            // throws, so CheckIfDirecotriesExist creates it first.
+            CheckIfDirecotriesExist();
+            Log = new StreamWriter(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Zallenor Studios\Piles\Program Instances\UpdateLog.txt");
             Console.WriteLine("UpdatePiles.exe - part of Piles application");
             Console.WriteLine("Used to update Piles");
             Console.WriteLine("(c) 2010 by Zallenor Studios");
@@ -49,8 +50,8 @@ namespace UpdatePiles
         public static void CheckIfDirecotriesExist()
         {
             Console.WriteLine("Checking if piles directory exists...");
-            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Dragonshorn Studios\Piles\Shortcuts\");
-            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Dragonshorn Studios\Piles\Program Instances\");
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Zallenor Studios\Piles\Shortcuts\");
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Zallenor Studios\Piles\Program Instances\");
         }
 
         public static void UpdateInstance()
@@ -60,7 +61,7 @@ namespace UpdatePiles
             int mainVersion = (((name.Version.Major * 0x3e8) + (name.Version.Minor * 100)) + name.Version.MinorRevision);
             Console.WriteLine("Main Piles.exe version: " + mainVersion.ToString());
             Console.WriteLine("Searching for program instances...");
-            foreach (string instancePath in Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Dragonshorn Studios\Piles\Program Instances\"))
+            foreach (string instancePath in Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Zallenor Studios\Piles\Program Instances\"))
             {
                 // Matches on the full path, so any file whose path contains "Piles-" and ".exe" is
                 // picked up. Each match is loaded as an assembly, and a non-.NET file would throw
@@ -83,7 +84,7 @@ namespace UpdatePiles
                             // The copy keeps the instance's own file name, so each pile keeps its
                             // separate executable. A failure, such as a running instance locking
                             // the file, is swallowed and "Patching..." is still printed.
-                            File.Copy(directoryName + @"\Piles.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Dragonshorn Studios\Piles\Program Instances\" + info.Name, true);
+                            File.Copy(directoryName + @"\Piles.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Zallenor Studios\Piles\Program Instances\" + info.Name, true);
                         }
                         catch
                         {
@@ -103,17 +104,17 @@ namespace UpdatePiles
                 // The first failed copy aborts the rest; files after it in this list stay at their
                 // old version.
                 string directoryName = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
-                File.Copy(directoryName + @"\Interop.IWshRuntimeLibrary.dll", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Dragonshorn Studios\Piles\Program Instances\Interop.IWshRuntimeLibrary.dll", true);
-                File.Copy(directoryName + @"\Microsoft.WindowsAPICodePack.dll", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Dragonshorn Studios\Piles\Program Instances\Microsoft.WindowsAPICodePack.dll", true);
-                File.Copy(directoryName + @"\Microsoft.WindowsAPICodePack.Shell.dll", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Dragonshorn Studios\Piles\Program Instances\Microsoft.WindowsAPICodePack.Shell.dll", true);
-                File.Copy(directoryName + @"\CreateNewPile.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Dragonshorn Studios\Piles\Program Instances\CreateNewPile.exe", true);
-                File.Copy(directoryName + @"\DeletePile.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Dragonshorn Studios\Piles\Program Instances\DeletePile.exe", true);
-                File.Copy(directoryName + @"\ShellExtension.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Dragonshorn Studios\Piles\Program Instances\ShellExtension.exe", true);
+                File.Copy(directoryName + @"\Interop.IWshRuntimeLibrary.dll", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Zallenor Studios\Piles\Program Instances\Interop.IWshRuntimeLibrary.dll", true);
+                File.Copy(directoryName + @"\Microsoft.WindowsAPICodePack.dll", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Zallenor Studios\Piles\Program Instances\Microsoft.WindowsAPICodePack.dll", true);
+                File.Copy(directoryName + @"\Microsoft.WindowsAPICodePack.Shell.dll", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Zallenor Studios\Piles\Program Instances\Microsoft.WindowsAPICodePack.Shell.dll", true);
+                File.Copy(directoryName + @"\CreateNewPile.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Zallenor Studios\Piles\Program Instances\CreateNewPile.exe", true);
+                File.Copy(directoryName + @"\DeletePile.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Zallenor Studios\Piles\Program Instances\DeletePile.exe", true);
+                File.Copy(directoryName + @"\ShellExtension.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Zallenor Studios\Piles\Program Instances\ShellExtension.exe", true);
                 // Overwriting UpdatePiles.exe in the instances folder fails if this process was
                 // started from that copy.
-                File.Copy(directoryName + @"\UpdatePiles.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Dragonshorn Studios\Piles\Program Instances\UpdatePiles.exe", true);
-                File.Copy(directoryName + @"\SelectPileDirectory.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Dragonshorn Studios\Piles\Program Instances\SelectPileDirectory.exe", true);
-                File.Copy(directoryName + @"\Piles.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Dragonshorn Studios\Piles\Program Instances\Piles.exe", true);
+                File.Copy(directoryName + @"\UpdatePiles.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Zallenor Studios\Piles\Program Instances\UpdatePiles.exe", true);
+                File.Copy(directoryName + @"\SelectPileDirectory.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Zallenor Studios\Piles\Program Instances\SelectPileDirectory.exe", true);
+                File.Copy(directoryName + @"\Piles.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Zallenor Studios\Piles\Program Instances\Piles.exe", true);
             }
             catch
             {
@@ -126,7 +127,7 @@ namespace UpdatePiles
         {
             Process process = new Process();
             process.StartInfo.CreateNoWindow = true;
-            process.StartInfo.FileName = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Dragonshorn Studios\Piles\Program Instances\CreateNewPile.exe";
+            process.StartInfo.FileName = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Zallenor Studios\Piles\Program Instances\CreateNewPile.exe";
             // The arguments are a literal placeholder text, not real values.
             process.StartInfo.Arguments = @"[Pile Name] [Direcotry Path] [Icon Path]";
             process.Start();
