@@ -51,6 +51,7 @@ namespace Piles.Tests
             Assert.Equal(File.ReadAllBytes(Path.Combine(Bin, "Piles.exe")), File.ReadAllBytes(Path.Combine(Instances, "Piles-Docs.exe")));
             Assert.Equal(folder, File.ReadAllText(Path.Combine(Instances, "Piles-Docs.txt")).Trim());
             string link = LinkText(Path.Combine(Shortcuts, "Docs.lnk"));
+            Assert.StartsWith("L\0", link);
             Assert.Contains(Launcher("Docs") + "\0", link);
             Assert.Contains(Counted(Launcher("Docs")), link);
             Assert.DoesNotContain(Counted("-r"), link);
