@@ -5,12 +5,6 @@ namespace Piles.Tests
 {
     public class CreateNewPileTests : Install
     {
-        static readonly string[] Companions =
-        {
-            "CreateNewPile.exe", "Piles.exe", "DeletePile.exe", "ShellExtension.exe", "UpdatePiles.exe", "SelectPileDirectory.exe",
-            "Interop.IWshRuntimeLibrary.dll", "Microsoft.WindowsAPICodePack.dll", "Microsoft.WindowsAPICodePack.Shell.dll",
-        };
-
         /// <summary>The launcher path as the program builds it, which the shortcut holds.</summary>
         string Launcher(string name)
         {
@@ -22,7 +16,7 @@ namespace Piles.Tests
         {
             Run("CreateNewPile.exe", "base");
 
-            foreach (string file in Companions)
+            foreach (string file in MainFiles)
                 Assert.Equal(File.ReadAllBytes(Path.Combine(Bin, file)), File.ReadAllBytes(Path.Combine(Instances, file)));
             Assert.Empty(Directory.GetFiles(Instances, "Piles-*"));
             Assert.Empty(Directory.GetFiles(Shortcuts));

@@ -12,6 +12,13 @@ namespace Piles.Tests
     /// </summary>
     public abstract class Install : IDisposable
     {
+        /// <summary>The files an install puts into Program Instances.</summary>
+        protected static readonly string[] MainFiles =
+        {
+            "CreateNewPile.exe", "Piles.exe", "DeletePile.exe", "ShellExtension.exe", "UpdatePiles.exe", "SelectPileDirectory.exe",
+            "Interop.IWshRuntimeLibrary.dll", "Microsoft.WindowsAPICodePack.dll", "Microsoft.WindowsAPICodePack.Shell.dll",
+        };
+
         protected static readonly string Bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "bin"));
         protected readonly string Root = Path.Combine(Path.GetTempPath(), "piles-" + Guid.NewGuid().ToString("N"));
 

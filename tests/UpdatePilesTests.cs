@@ -8,12 +8,6 @@ namespace Piles.Tests
 {
     public class UpdatePilesTests : Install
     {
-        static readonly string[] MainFiles =
-        {
-            "Interop.IWshRuntimeLibrary.dll", "Microsoft.WindowsAPICodePack.dll", "Microsoft.WindowsAPICodePack.Shell.dll", "CreateNewPile.exe",
-            "DeletePile.exe", "ShellExtension.exe", "UpdatePiles.exe", "SelectPileDirectory.exe", "Piles.exe",
-        };
-
         /// <summary>Writes an instance launcher of the given assembly version into Program Instances.</summary>
         void Instance(string file, string version)
         {

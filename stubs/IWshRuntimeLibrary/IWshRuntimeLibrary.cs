@@ -67,7 +67,7 @@ namespace IWshRuntimeLibrary
                 w.Write(iconIndex);
                 w.Write(WindowStyle);
                 w.Write(new byte[2 + 2 + 4 + 4]); // HotKey, reserved
-                foreach (string s in new[] { Description, Arguments, (flags & 0x40) != 0 ? iconPath : null })
+                foreach (string s in new[] { Description, Arguments, iconPath })
                 {
                     if (string.IsNullOrEmpty(s)) continue;
                     w.Write((ushort)s.Length);
