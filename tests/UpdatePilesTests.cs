@@ -26,6 +26,7 @@ namespace Piles.Tests
                 File.WriteAllText(Path.Combine(Instances, file), "old");
             Instance("Piles-Old.exe", "0.5.0.0");
             Instance("Piles-Same.exe", "1.0.0.0");
+            File.WriteAllText(Path.Combine(Instances, "Piles-Same.exe.config"), "<configuration />");
             byte[] same = File.ReadAllBytes(Path.Combine(Instances, "Piles-Same.exe"));
 
             string output = Run("UpdatePiles.exe");
@@ -48,6 +49,20 @@ namespace Piles.Tests
             Assert.DoesNotContain("Exception", output);
             Assert.True(File.Exists(Path.Combine(Instances, "UpdateLog.txt")));
             Assert.Contains("SelectPileDirectory: UpdateSuccessfull", output);
+        }
+
+        [Fact]
+        public void UpdateFromAnIncompleteInstallIsNotReportedAsSuccessful()
+        {
+            string install = Folder("install");
+            foreach (string file in new[] { "Piles.exe", "UpdatePiles.exe", "SelectPileDirectory.exe" })
+                File.Copy(Path.Combine(Bin, file), Path.Combine(install, file));
+
+            string output = RunIn(install, "UpdatePiles.exe");
+
+            Assert.Contains("Update error.", output);
+            Assert.DoesNotContain("update complete", output);
+            Assert.DoesNotContain("SelectPileDirectory:", output);
         }
 
         [Fact]

@@ -8,6 +8,8 @@ namespace UpdatePiles
     internal class Program
     {
         private static StreamWriter Log;
+        // Set when a copy fails, so the update is not reported to the selector as successful.
+        private static bool UpdateFailed;
 
         private static void Main(string[] args)
         {
@@ -37,7 +39,10 @@ namespace UpdatePiles
                 // The log is closed before launching the selector so its contents are flushed and
                 // the file is released.
                 Log.Close();
-                Process.Start(directoryName + @"\SelectPileDirectory.exe", "UpdateSuccessfull");
+                if (!UpdateFailed)
+                {
+                    Process.Start(directoryName + @"\SelectPileDirectory.exe", "UpdateSuccessfull");
+                }
             }
             else
             {
@@ -63,10 +68,10 @@ namespace UpdatePiles
             Console.WriteLine("Searching for program instances...");
             foreach (string instancePath in Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Zallenor Studios\Piles\Program Instances\"))
             {
-                // Matches on the full path, so any file whose path contains "Piles-" and ".exe" is
-                // picked up. Each match is loaded as an assembly, and a non-.NET file would throw
-                // out of the whole loop.
-                if (instancePath.Contains("Piles-") && instancePath.Contains(".exe"))
+                // Matches on the full path, so any file whose path contains "Piles-" and ends in
+                // ".exe" is picked up, and not its .exe.config. Each match is loaded as an assembly,
+                // and a non-.NET file would throw out of the whole loop.
+                if (instancePath.Contains("Piles-") && instancePath.EndsWith(".exe"))
                 {
                     FileInfo info = new FileInfo(instancePath);
                     AssemblyName instanceName = AssemblyName.GetAssemblyName(instancePath);
@@ -83,11 +88,15 @@ namespace UpdatePiles
                         {
                             // The copy keeps the instance's own file name, so each pile keeps its
                             // separate executable. A failure, such as a running instance locking
-                            // the file, is swallowed and "Patching..." is still printed.
+                            // the file, is reported and that instance is not counted as patched.
                             File.Copy(directoryName + @"\Piles.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Zallenor Studios\Piles\Program Instances\" + info.Name, true);
                         }
                         catch
                         {
+                            Console.WriteLine("Update error.");
+                            Log.WriteLine("Update error.");
+                            UpdateFailed = true;
+                            continue;
                         }
                         Console.WriteLine("Patching...");
                         Log.WriteLine("Patching...");
@@ -102,7 +111,7 @@ namespace UpdatePiles
             try
             {
                 // The first failed copy aborts the rest; files after it in this list stay at their
-                // old version.
+                // old version, and the update is not reported as complete.
                 string directoryName = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
                 File.Copy(directoryName + @"\Interop.IWshRuntimeLibrary.dll", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Zallenor Studios\Piles\Program Instances\Interop.IWshRuntimeLibrary.dll", true);
                 File.Copy(directoryName + @"\Microsoft.WindowsAPICodePack.dll", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Zallenor Studios\Piles\Program Instances\Microsoft.WindowsAPICodePack.dll", true);
@@ -119,6 +128,8 @@ namespace UpdatePiles
             catch
             {
                 Console.WriteLine("Update error.");
+                UpdateFailed = true;
+                return;
             }
             Console.WriteLine("Main program files update complete.");
         }
