@@ -52,6 +52,19 @@ namespace Piles.Tests
         }
 
         [Fact]
+        public void CompanionsAreTakenFromBesideTheProgramWhateverTheWorkingFolder()
+        {
+            string program = Path.Combine(Bin, "CreateNewPile.exe");
+
+            RunIn(Root, program, "base");
+            RunIn(Root, program, "Docs", Folder("Work"));
+
+            foreach (string file in MainFiles)
+                Assert.Equal(File.ReadAllBytes(Path.Combine(Bin, file)), File.ReadAllBytes(Path.Combine(Instances, file)));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(Bin, "Piles.exe")), File.ReadAllBytes(Path.Combine(Instances, "Piles-Docs.exe")));
+        }
+
+        [Fact]
         public void RecreatingAPileRewritesItsFolderAndKeepsItsLauncher()
         {
             Run("CreateNewPile.exe", "Docs", Folder("Work"));

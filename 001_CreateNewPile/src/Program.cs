@@ -29,8 +29,8 @@ namespace CreateNewPile
 
                 Console.WriteLine("Pile created.");
 
-                // The selection tool is located next to this running executable, unlike the
-                // companion files, which are looked up in the working directory.
+                // The selection tool is located next to this running executable, as are the
+                // companion files.
                 string myPath = Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
 
                 System.Diagnostics.Process.Start(myPath + "\\SelectPileDirectory.exe", "PileCreated");
@@ -103,11 +103,12 @@ namespace CreateNewPile
                 if (args[0] == "base")
                 {
                     CheckIfDirecotriesExist();
+                    string myPath = Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
                     try
                     {
                         // File.Copy without the overwrite flag throws when the target exists, and
                         // the empty catch swallows it, so files already installed are kept.
-                        File.Copy("Microsoft.WindowsAPICodePack.dll", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\Microsoft.WindowsAPICodePack.dll");
+                        File.Copy(myPath + "\\Microsoft.WindowsAPICodePack.dll", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\Microsoft.WindowsAPICodePack.dll");
                     }
                     catch
                     {
@@ -116,56 +117,56 @@ namespace CreateNewPile
                     {
                         // This is the only copy that passes overwrite true, so the interop
                         // assembly is replaced on every base run.
-                        File.Copy("Interop.IWshRuntimeLibrary.dll", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\Interop.IWshRuntimeLibrary.dll", true);
+                        File.Copy(myPath + "\\Interop.IWshRuntimeLibrary.dll", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\Interop.IWshRuntimeLibrary.dll", true);
                     }
                     catch
                     {
                     }
                     try
                     {
-                        File.Copy("Microsoft.WindowsAPICodePack.Shell.dll", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\Microsoft.WindowsAPICodePack.Shell.dll");
+                        File.Copy(myPath + "\\Microsoft.WindowsAPICodePack.Shell.dll", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\Microsoft.WindowsAPICodePack.Shell.dll");
                     }
                     catch
                     {
                     } 
                     try
                     {
-                        File.Copy("CreateNewPile.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\CreateNewPile.exe");
+                        File.Copy(myPath + "\\CreateNewPile.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\CreateNewPile.exe");
                     }
                     catch
                     {
                     }
                     try
                     {
-                        File.Copy("Piles.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\Piles.exe");
+                        File.Copy(myPath + "\\Piles.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\Piles.exe");
                     }
                     catch
                     {
                     }
                     try
                     {
-                        File.Copy("DeletePile.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\DeletePile.exe");
+                        File.Copy(myPath + "\\DeletePile.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\DeletePile.exe");
                     }
                     catch
                     {
                     }
                     try
                     {
-                        File.Copy("ShellExtension.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\ShellExtension.exe");
+                        File.Copy(myPath + "\\ShellExtension.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\ShellExtension.exe");
                     }
                     catch
                     {
                     }
                     try
                     {
-                        File.Copy("UpdatePiles.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\UpdatePiles.exe");
+                        File.Copy(myPath + "\\UpdatePiles.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\UpdatePiles.exe");
                     }
                     catch
                     {
                     }
                     try
                     {
-                        File.Copy("SelectPileDirectory.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\SelectPileDirectory.exe");
+                        File.Copy(myPath + "\\SelectPileDirectory.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\SelectPileDirectory.exe");
                     }
                     catch
                     {
@@ -235,53 +236,54 @@ namespace CreateNewPile
         /// </summary>
         public static string CreateNewProgramInstance(string Name, string Path)
         {
+            string myPath = System.IO.Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
             try
             {
-                // These bare file names resolve against the current working directory, not this
-                // executable's folder. Run from elsewhere, every copy fails silently.
-                File.Copy("Microsoft.WindowsAPICodePack.dll", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\Microsoft.WindowsAPICodePack.dll");
+                // The companion files are taken from this executable's folder, whatever the
+                // working directory.
+                File.Copy(myPath + "\\Microsoft.WindowsAPICodePack.dll", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\Microsoft.WindowsAPICodePack.dll");
             }
             catch
             {
             }
             try
             {
-                File.Copy("Microsoft.WindowsAPICodePack.Shell.dll", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\Microsoft.WindowsAPICodePack.Shell.dll");
+                File.Copy(myPath + "\\Microsoft.WindowsAPICodePack.Shell.dll", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\Microsoft.WindowsAPICodePack.Shell.dll");
             }
             catch
             {
             }
             try
             {
-                File.Copy("CreateNewPile.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\CreateNewPile.exe");
+                File.Copy(myPath + "\\CreateNewPile.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\CreateNewPile.exe");
             }
             catch
             {
             }
             try
             {
-                File.Copy("DeletePile.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\DeletePile.exe");
+                File.Copy(myPath + "\\DeletePile.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\DeletePile.exe");
             }
             catch
             {
             }
             try
             {
-                File.Copy("ShellExtension.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\ShellExtension.exe");
+                File.Copy(myPath + "\\ShellExtension.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\ShellExtension.exe");
             }
             catch
             {
             }
             try
             {
-                File.Copy("UpdatePiles.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\UpdatePiles.exe");
+                File.Copy(myPath + "\\UpdatePiles.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\UpdatePiles.exe");
             }
             catch
             {
             }
             try
             {
-                File.Copy("SelectPileDirectory.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\SelectPileDirectory.exe");
+                File.Copy(myPath + "\\SelectPileDirectory.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\SelectPileDirectory.exe");
             }
             catch
             {
@@ -291,7 +293,7 @@ namespace CreateNewPile
                 // The launcher is copied under a per-pile name, so each pile gets its own
                 // executable and its own taskbar identity. A pile of the same name already present
                 // keeps its old executable, because overwrite is off and the failure is ignored.
-                File.Copy("Piles.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\Piles-" + Name + ".exe");
+                File.Copy(myPath + "\\Piles.exe", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zallenor Studios\\Piles\\Program Instances\\Piles-" + Name + ".exe");
             }
             catch
             {
@@ -348,6 +350,9 @@ namespace CreateNewPile
             }
             catch (Exception)
             {
+                // Without its shortcut the pile is not reported as created and no folder is opened.
+                Console.WriteLine("Shortcut could not be created.");
+                Environment.Exit(1);
             }
             // Starting a folder path opens it in Explorer, so the user can pin the new shortcut
             // from there.
@@ -381,6 +386,9 @@ namespace CreateNewPile
             }
             catch (Exception)
             {
+                // Without its shortcut the pile is not reported as created and no folder is opened.
+                Console.WriteLine("Shortcut could not be created.");
+                Environment.Exit(1);
             }
             System.Diagnostics.Process.Start(Path);
         }
