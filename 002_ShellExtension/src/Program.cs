@@ -123,10 +123,15 @@ namespace ShellExtension
                 string path2 = "shell\\" + MenuName;
 
                 // DeleteSubKeyTree throws when the entry is absent; Main catches that and reports
-                // that no integration was found.
-                ext.DeleteSubKeyTree(path2);
-
-                ext.Close();
+                // that no integration was found. The key is closed either way.
+                try
+                {
+                    ext.DeleteSubKeyTree(path2);
+                }
+                finally
+                {
+                    ext.Close();
+                }
             }
             else
                 return false;
