@@ -48,7 +48,7 @@ namespace Piles.Tests
             return RunIn(Bin, program, args);
         }
 
-        /// <summary>Starts program in dir and returns all that it and what it starts print.</summary>
+        /// <summary>Starts program (a name in dir, or a full path) with dir as its working folder and returns all that it and what it starts print.</summary>
         protected string RunIn(string dir, string program, params string[] args)
         {
             ProcessStartInfo start = new ProcessStartInfo(Path.Combine(dir, program), string.Join(" ", args.Select(a => "\"" + a + "\"")))
