@@ -63,7 +63,7 @@ namespace UpdatePiles
         {
             string directoryName = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
             AssemblyName name = AssemblyName.GetAssemblyName(directoryName + @"\Piles.exe");
-            int mainVersion = (((name.Version.Major * 0x3e8) + (name.Version.Minor * 100)) + name.Version.MinorRevision);
+            int mainVersion = name.Version.Major * 1000 + name.Version.Minor * 100 + name.Version.MinorRevision;
             Console.WriteLine("Main Piles.exe version: " + mainVersion.ToString());
             Console.WriteLine("Searching for program instances...");
             foreach (string instancePath in Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Zallenor Studios\Piles\Program Instances\"))
@@ -77,7 +77,7 @@ namespace UpdatePiles
                     AssemblyName instanceName = AssemblyName.GetAssemblyName(instancePath);
                     // Must use the same formula as the main version, or the comparison below is
                     // meaningless.
-                    int instanceVersion = (((instanceName.Version.Major * 0x3e8) + (instanceName.Version.Minor * 100)) + instanceName.Version.MinorRevision);
+                    int instanceVersion = instanceName.Version.Major * 1000 + instanceName.Version.Minor * 100 + instanceName.Version.MinorRevision;
                     Console.WriteLine("Found: " + info.Name + ", version: " + instanceVersion.ToString());
                     Log.WriteLine("Found: " + info.Name + ", version: " + instanceVersion.ToString());
                     // Only strictly older copies are replaced; equal or newer instances are left
