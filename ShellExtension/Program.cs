@@ -120,13 +120,13 @@ namespace ShellExtension
             // returning false.
             if (ext != null)
             {
-                string path2 = "shell\\" + MenuName;
+                string KeyPath = "shell\\" + MenuName;
 
                 // DeleteSubKeyTree throws when the entry is absent; Main catches that and reports
                 // that no integration was found. The key is closed either way.
                 try
                 {
-                    ext.DeleteSubKeyTree(path2);
+                    ext.DeleteSubKeyTree(KeyPath);
                 }
                 finally
                 {
